@@ -97,7 +97,7 @@ namespace VALNEVIK.Huxley.ClientApplicationServices.Services
             var preamble = new string(chars);
 
             var myc = new Regex(
-                    string.Empty,
+                    @"<Summary\b[^>]*>.*<AdviceDate\b",
                     RegexOptions.IgnoreCase | RegexOptions.Singleline);
             if (myc.IsMatch(preamble))
             {
