@@ -34,7 +34,7 @@ namespace VALNEVIK.Huxley.ClientApplicationServices.Tests
                 Assert.Equal("P1", statement.PayeeNumber);
                 Assert.Equal(new DateTime(2025, 11, 4), statement.TransactionDate);
                 Assert.Equal(12395, statement.TransactionAmount);
-                Assert.Equal(12395m, statement.Total);
+                Assert.Equal(123.95m, statement.Total);
                 Assert.Equal(2, statement.ItemCount);
                 Assert.Equal(new[] { "I1", "I2" }, statement.Lines.Select(l => l.InvoiceNumber));
                 Assert.Equal(new[] { 123.45m, 0.5m }, statement.Lines.Select(l => l.Amount));

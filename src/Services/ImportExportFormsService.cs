@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -396,9 +397,9 @@ namespace VALNEVIK.Huxley.ClientApplicationServices.Services
                 writer.WriteElementString(FormNode.Description, form.Description);
                 writer.WriteElementString(FormNode.Category, form.FormCategory.ToString());
                 writer.WriteElementString(FormNode.SubCategory, form.FormSubCategory.ToString());
-                // A null created date writes the current date. "d" is the short date pattern of
-                // the current culture.
-                writer.WriteElementString(FormNode.CreatedDate, (form.CreatedDate ?? DateUtility.NowForServices()).ToString("d")); // Short date format
+                // A null created date writes the current date, as year-month-day, which reads back
+                // the same in every culture.
+                writer.WriteElementString(FormNode.CreatedDate, (form.CreatedDate ?? DateUtility.NowForServices()).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
                 // The binary form data is stored as Base64 text.
                 writer.WriteElementString(FormNode.Data, form.FormData.ToBase64String());
 

@@ -92,6 +92,7 @@ namespace VALNEVIK.Huxley.ClientApplicationServices.Services
         {
             // Create client side xml file
             _path = CreateDefaultFolder(action);
+            _count = 1;
 
             // Extract line into strings needed to be output.
             GetRequiredGeneralInfo(option, selectedFy, startFyMonth, endFyMonth, isBasGenerated);

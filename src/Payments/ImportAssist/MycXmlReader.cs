@@ -70,8 +70,8 @@ namespace VALNEVIK.Huxley.ClientApplicationServices.Payments.ImportAssist
                 foreach (var statement in doc.Descendants("Total"))
                 {
                     // Both must be whole numbers. A missing element throws and aborts the whole
-                    // read.
-                    paymentStatement.Total = (int)statement.Element("Amount");
+                    // read. The amount is in cents, like the line amounts, and is kept in dollars.
+                    paymentStatement.Total = ConvertCentToDollar((int)statement.Element("Amount"));
                     paymentStatement.ItemCount = (int)statement.Element("Items");
                 }
 
