@@ -44,41 +44,41 @@ namespace VALNEVIK.Huxley.ClientApplicationServices.Payments.ImportAssist
             try
             {
                 //Payment Statement Header
-                foreach (var statement in doc.Descendants("Summary"))
+                foreach (var summary in doc.Descendants("Summary"))
                 {
                     // Only the first ten characters are parsed, as day/month/year, so any trailing
                     // time part is ignored. If there are several Summary elements, the last one
                     // wins. A missing AdviceDate element throws.
-                    paymentStatement.AdviceDate = DateTime.ParseExact(statement.Element("AdviceDate").Value.Left(10),  SDateFormat, CultureInfo.InvariantCulture);
+                    paymentStatement.AdviceDate = DateTime.ParseExact(summary.Element("AdviceDate").Value.Left(10),  SDateFormat, CultureInfo.InvariantCulture);
                     // String casts give null for a missing element rather than throwing.
-                    paymentStatement.PayeeNumber = (string)statement.Element("PayeeNumber");
-                    paymentStatement.CompanyName = (string)statement.Element("Company");
-                    paymentStatement.EmailAddress = (string)statement.Element("EmailAddress");
-                    paymentStatement.SerialNumber = (string)statement.Element("SerialNumber");
+                    paymentStatement.PayeeNumber = (string)summary.Element("PayeeNumber");
+                    paymentStatement.CompanyName = (string)summary.Element("Company");
+                    paymentStatement.EmailAddress = (string)summary.Element("EmailAddress");
+                    paymentStatement.SerialNumber = (string)summary.Element("SerialNumber");
                 }
-                foreach (var statement in doc.Descendants("TransactionDetails"))
+                foreach (var transaction in doc.Descendants("TransactionDetails"))
                 {
-                    paymentStatement.TransactionDate =DateTime.ParseExact(statement.Element("TransactionDate").Value.Left(10), SDateFormat, CultureInfo.InvariantCulture);
-                    paymentStatement.BSB = (string)statement.Element("BSB");
-                    paymentStatement.AccountName = (string)statement.Element("AccountName");
-                    paymentStatement.AccountNumber = (string)statement.Element("AccountNumber");
+                    paymentStatement.TransactionDate =DateTime.ParseExact(transaction.Element("TransactionDate").Value.Left(10), SDateFormat, CultureInfo.InvariantCulture);
+                    paymentStatement.BSB = (string)transaction.Element("BSB");
+                    paymentStatement.AccountName = (string)transaction.Element("AccountName");
+                    paymentStatement.AccountNumber = (string)transaction.Element("AccountNumber");
                     // The int cast throws if Amount is missing or is not a whole number.
-                    paymentStatement.TransactionAmount = (int)statement.Element("Amount");
-                    paymentStatement.DebitCreditIndicator = (string)statement.Element("DebitCreditIndicator");
-                    paymentStatement.LodgementReference = (string)statement.Element("LodgementReference");
+                    paymentStatement.TransactionAmount = (int)transaction.Element("Amount");
+                    paymentStatement.DebitCreditIndicator = (string)transaction.Element("DebitCreditIndicator");
+                    paymentStatement.LodgementReference = (string)transaction.Element("LodgementReference");
                 }
-                foreach (var statement in doc.Descendants("Total"))
+                foreach (var total in doc.Descendants("Total"))
                 {
                     // Both must be whole numbers. A missing element throws and aborts the whole
                     // read. The amount is in cents, like the line amounts, and is kept in dollars.
-                    paymentStatement.Total = ConvertCentToDollar((int)statement.Element("Amount"));
-                    paymentStatement.ItemCount = (int)statement.Element("Items");
+                    paymentStatement.Total = ConvertCentToDollar((int)total.Element("Amount"));
+                    paymentStatement.ItemCount = (int)total.Element("Items");
                 }
 
                 //Payment Statement Lines
-                paymentStatementLines = BulidPaymentLine(doc);
+                paymentStatementLines = BuildPaymentLine(doc);
             
-                // Lines is the list copy returned by BulidPaymentLine.
+                // Lines is the list copy returned by BuildPaymentLine.
                 paymentStatement.Lines = paymentStatementLines;
                
             }
@@ -100,7 +100,7 @@ namespace VALNEVIK.Huxley.ClientApplicationServices.Payments.ImportAssist
         /// Items are appended to the field list, which is still empty when this is called from the
         /// constructor.
         /// </summary>
-        private List<IPaymentStatementLine> BulidPaymentLine(XDocument xDocument)
+        private List<IPaymentStatementLine> BuildPaymentLine(XDocument xDocument)
         {
 
             foreach (var paymentInvoice in xDocument.Descendants("Item"))
