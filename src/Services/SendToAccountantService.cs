@@ -461,7 +461,7 @@ namespace VALNEVIK.Huxley.ClientApplicationServices.Services
             double tSecs = 0;
 
             if (ticks > 0)
-                tSecs = ticks / 10000000;
+                tSecs = ticks / TimeSpan.TicksPerSecond;
 
             return tSecs;
         }
